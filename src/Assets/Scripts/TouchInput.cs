@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using Core;
+using Vector2 = UnityEngine.Vector2;
 
 public class TouchInput : MonoBehaviour {
 
