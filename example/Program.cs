@@ -102,7 +102,7 @@ void Show(GameObject obj, string indent)
     var parts = new List<string> { indent + obj.name, string.Format(CultureInfo.InvariantCulture, "({0:0.##}, {1:0.##})", position.x, position.y) };
     if (obj.GetComponent<Text>() is Text text)
     {
-        parts.Add("\"" + text.text.TrimEnd() + "\"");
+        parts.Add("\"" + text.text?.TrimEnd() + "\"");
     }
     if (obj.GetComponent<Animator>() is Animator animator)
     {
