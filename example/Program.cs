@@ -94,6 +94,7 @@ void Swipe(float[] points)
         });
     }
     Engine.Touches.Clear();
+    Engine.Frame(step);
 }
 
 void Show(GameObject obj, string indent)

@@ -63,6 +63,7 @@ public class ProgramTests
         string output = Run("click NormalModeButton", "click Level1", "wait 4", "show Canvas", "click NextLevelButton");
         Assert.Contains("WinText (0, 0) \"You died!\"", output);
         Assert.Contains("NextLevelButton is disabled", output);
+        Assert.DoesNotContain("Star1", output);
     }
 
     [Fact]
