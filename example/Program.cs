@@ -32,11 +32,10 @@ while (!Engine.Quitted && (line = Console.ReadLine()) != null && line.Trim() != 
             Swipe(words.Skip(1).Select(w => float.Parse(w, CultureInfo.InvariantCulture)).ToArray());
             break;
         case "wait":
-            for (int i = (int)Math.Round(double.Parse(rest, CultureInfo.InvariantCulture) / step); i > 0; i--)
+            for (int i = Math.Max(1, (int)Math.Round(double.Parse(rest, CultureInfo.InvariantCulture) / step)); i > 0; i--)
             {
                 Engine.Frame(step);
             }
-            Engine.Frame(step);
             break;
         case "show":
             Engine.Frame(step);
