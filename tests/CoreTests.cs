@@ -8,10 +8,12 @@ public class CoreTests
 {
     private const string levels = "1 5 5 2 10\n2 5 5 11 6";
 
+    private static string NewSave() => Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".bin");
+
     private static Game Load(string save = null)
     {
         Game game = Game.GetInstance();
-        game.Initialize(save ?? Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".bin"), levels, "0 10\n1 20");
+        game.Initialize(save ?? NewSave(), levels, "0 10\n1 20");
         game.LoadLevel(1);
         return game;
     }
@@ -161,7 +163,7 @@ public class CoreTests
     [Fact]
     public void AStarUnlocksTheNextLevelAndTheSaveFileKeepsScores()
     {
-        string save = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".bin");
+        string save = NewSave();
         Game game = Load(save);
         Play(game, "RULUUURRRRDDD");
         Assert.False(game.GetAllLevels().Last().Unlocked());
@@ -179,7 +181,7 @@ public class CoreTests
     [Fact]
     public void TheShopSellsOnlyWhatTheCoinsPayForAndKeepsIt()
     {
-        string save = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".bin");
+        string save = NewSave();
         Game game = Load(save);
         game.UnlockUpgrade(0);
         Assert.Empty(game.GetUpgrades());
@@ -195,7 +197,7 @@ public class CoreTests
     [Fact]
     public void OnlyAnOwnedUpgradeIsSelectedAndPathShowsTheWayAtStart()
     {
-        string save = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".bin");
+        string save = NewSave();
         Game game = Load(save);
         Play(game, "RUURRRD");
         game.UnlockUpgrade(0);
