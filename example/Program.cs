@@ -100,6 +100,10 @@ void Show(GameObject obj, string indent)
 {
     Vector3 position = obj.transform.position;
     var parts = new List<string> { indent + obj.name, string.Format(CultureInfo.InvariantCulture, "({0:0.##}, {1:0.##})", position.x, position.y) };
+    if (obj.transform.eulerAngles.y != 0)
+    {
+        parts.Add(string.Format(CultureInfo.InvariantCulture, "turned {0}", obj.transform.eulerAngles.y));
+    }
     if (obj.GetComponent<Text>() is Text text)
     {
         parts.Add("\"" + text.text?.TrimEnd() + "\"");

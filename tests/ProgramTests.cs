@@ -52,7 +52,9 @@ public class ProgramTests
     [Fact]
     public void DrawingLevel1sWayToTheEndGivesThreeStarsAndUnlocksLevel2()
     {
-        string output = Run("click NormalModeButton", "click Level1", level1, "wait 12", "show Canvas", "click MenuButton", "click NormalModeButton", "show Level2");
+        string output = Run("click NormalModeButton", "click Level1", "show Tiles", level1, "wait 12", "show Canvas", "click MenuButton", "click NormalModeButton", "show Level2");
+        Assert.Contains("  Up, Right (0, 1) turned 90\n", output);
+        Assert.Contains("  Left, Up (1, 0)\n", output);
         Assert.Contains("  Star3 (0, 0)", output);
         Assert.Contains("Level2 (0, 0)\n", output);
     }

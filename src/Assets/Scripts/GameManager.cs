@@ -319,7 +319,7 @@ public class GameManager : MonoBehaviour
         else if (directions.HasFlag(Direction.Left)
                  && directions.HasFlag(Direction.Up))
         {
-            rotation = 90;
+            rotation = 0;
         }
         else if (directions.HasFlag(Direction.Left)
                  && directions.HasFlag(Direction.Right))
